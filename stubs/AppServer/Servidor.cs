@@ -122,7 +122,7 @@ namespace AppServer
 		public object AS_DataRequest(string ProviderName, object[] Data)
 		{
 			string condicion = Convert.ToString(Data[0]);
-			return Servidor.Consultar(ProviderName, "select * from " + ProviderName + (condicion == "" ? "" : " where " + condicion)).Rows.Count;
+			return Convert.ToInt32(Servidor.Consultar(ProviderName, "select count(*) from " + ProviderName + (condicion == "" ? "" : " where " + condicion)).Rows[0][0]);
 		}
 
 		public object AS_GetProviderNames()
@@ -192,7 +192,7 @@ namespace AppServer
 			lock (Servidor.db)
 			{
 				Servidor.Ejecutar("insert into RMT values (@p0)", string.Join("\t", pDataIN));
-				return Servidor.Consultar("RMT", "select * from RMT").Rows.Count;
+				return Convert.ToInt32(Servidor.Consultar("RMT", "select count(*) from RMT").Rows[0][0]);
 			}
 		}
 
