@@ -28,7 +28,7 @@ namespace AppServer
 		public static ServiceHost Iniciar(string puerto)
 		{
 			ServiceHost host = new ServiceHost(typeof(Servidor));
-			host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KBiModacWCF");
+			host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/KBiModacWCF");
 			host.Open();
 			return host;
 		}
