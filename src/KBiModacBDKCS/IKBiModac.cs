@@ -7,7 +7,7 @@ namespace KBiModacBD
     [Guid("02A78FAE-092A-41DD-83DA-7C06F0810861")]
     public interface IKBiModac
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -18,8 +18,8 @@ namespace KBiModacBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_servidor;
+		private string g_puerto;
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
 			try
@@ -481,18 +481,18 @@ namespace KBiModacBD
 
 		private void InicializaServer()
 		{
-			this.Set_Appserver(this.g_valueA, this.g_valueB);
+			this.Set_Appserver(this.g_servidor, this.g_puerto);
 			if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
 			{
 				throw new COMException(this.g_Txterror);
 			}
 		}
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string puerto)
 		{
-			this.g_valueA = valueA;
-			this.g_valueB = valueB;
-			this.com = new ServiceWrapper<IAppServerContract>(valueA, valueB).Channel;
+			this.g_servidor = servidor;
+			this.g_puerto = puerto;
+			this.com = new ServiceWrapper<IAppServerContract>(servidor, puerto).Channel;
 		}
 
 		private void OnChannelFaulted(object sender, EventArgs e)

@@ -6,9 +6,9 @@ namespace KactusDiscovery
 	{
 		private T channel;
 
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string servidor, string puerto)
 		{
-			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KBiModacWCF"));
+			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/KBiModacWCF"));
 			this.channel = factory.CreateChannel();
 		}
 
