@@ -14,7 +14,7 @@ namespace KBiModacBD
 	public class KBiModac : IKBiModac, IAppServer, IDisposable
 	{
         private IAppServerContract com;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
@@ -138,7 +138,7 @@ namespace KBiModacBD
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + this.Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -163,7 +163,7 @@ namespace KBiModacBD
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + this.Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -188,7 +188,7 @@ namespace KBiModacBD
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + this.Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -213,7 +213,7 @@ namespace KBiModacBD
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + this.Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -237,7 +237,7 @@ namespace KBiModacBD
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + this.Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -303,11 +303,11 @@ namespace KBiModacBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -327,11 +327,11 @@ namespace KBiModacBD
 			}
             catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -351,11 +351,11 @@ namespace KBiModacBD
 			}
             catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -378,11 +378,11 @@ namespace KBiModacBD
 			}
             catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -404,11 +404,11 @@ namespace KBiModacBD
 			}
             catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
@@ -429,11 +429,11 @@ namespace KBiModacBD
 			}
             catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
             catch (TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + this.Message);
+				throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
 			}
 			catch (Exception ex)
 			{
