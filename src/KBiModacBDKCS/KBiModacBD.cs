@@ -72,7 +72,7 @@ namespace KBiModacBD
 				Params = "";
 			}
 			object[] paramValues;
-			if (Params is object[] && !(Params is DBNull))
+			if (Params is object[])
 			{
 				paramValues = (object[])Params;
 			}
@@ -250,9 +250,8 @@ namespace KBiModacBD
 			try
 			{
 				this.g_data_in = p_data_in;
-				object[] dataIn = (object[])p_data_in;
 				object[] dataOut;
-				int result = this.com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+				int result = this.com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
 				p_data_out = dataOut;
 				return result;
 			}
@@ -367,9 +366,8 @@ namespace KBiModacBD
 		{
 			try
 			{
-				object[] programs = (object[])pArrPrograma;
 				object[] dataOut;
-				this.com.BuscarPathProgramaArreglo(programs, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+				this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
 				pDataOUT = dataOut;
 			}
 			catch (FaultException ex)
@@ -394,9 +392,7 @@ namespace KBiModacBD
 		{
 			try
 			{
-				object[] dataIn = (object[])pDataIN;
-				int result = this.com.GenerarRMT(dataIn);
-				return result;
+				return this.com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -420,8 +416,7 @@ namespace KBiModacBD
 		{
 			try
 			{
-				object[] dataIn = (object[])pDataIN;
-				this.com.AsignaEmpresa(dataIn);
+				this.com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -445,9 +440,8 @@ namespace KBiModacBD
 		{
 			try
 			{
-				object[] dataIn = (object[])pDataIN;
 				object[] dataOut;
-				int result = this.com.EjecutarSQL(dataIn, out dataOut, out pStError);
+				int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
 				pDataOUT = dataOut;
 				return result;
 			}
@@ -458,18 +452,16 @@ namespace KBiModacBD
             catch (CommunicationException)
 			{
 				this.InicializaServer();
-				object[] retryIn = (object[])pDataIN;
 				object[] retryOut;
-				int result = this.com.EjecutarSQL(retryIn, out retryOut, out pStError);
+				int result = this.com.EjecutarSQL((object[])pDataIN, out retryOut, out pStError);
 				pDataOUT = retryOut;
 				return result;
 			}
             catch (TimeoutException)
 			{
 				this.InicializaServer();
-				object[] retryIn = (object[])pDataIN;
 				object[] retryOut;
-				int result = this.com.EjecutarSQL(retryIn, out retryOut, out pStError);
+				int result = this.com.EjecutarSQL((object[])pDataIN, out retryOut, out pStError);
 				pDataOUT = retryOut;
 				return result;
 			}
